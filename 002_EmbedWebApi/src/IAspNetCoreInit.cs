@@ -1,0 +1,7 @@
+namespace Embed.WebApi
+{
+    public interface IAspNetCoreInit
+    {
+        void Init();
+    }
+}
