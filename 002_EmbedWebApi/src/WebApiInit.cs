@@ -4,7 +4,6 @@ using System.Reflection;
 using CameraLib;
 using IxviRix.Service.Services;
 using Framework.Core;
-using Framework.Core.EventBus;
 using Framework.Core.Log;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
