@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using CameraLib;
+using Embed.WebApi.Hub;
 using IxviRix.Service.Services;
 using Framework.Core;
 using Framework.Core.Log;
@@ -46,6 +47,7 @@ public class WebAPIInit : IAspNetCoreInit
         });
         builder.Services.AddServices();
         builder.Services.AddCamera();
+        builder.Services.AddSignalR();
         var url = builder.Configuration.GetValue<string>("urls");
         builder.WebHost.UseUrls(url);
         var app = builder.Build();
@@ -56,6 +58,7 @@ public class WebAPIInit : IAspNetCoreInit
         app.UseSwaggerUI();
         app.UseAuthorization();
         app.MapControllers();
+        app.MapHub<ChatHub>("/chatHub");
         app.Run();
     }
 }
