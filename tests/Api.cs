@@ -16,16 +16,26 @@ public static class Api
 
     public static HttpClient Start()
     {
+        var address = FreeAddress();
+        Environment.SetEnvironmentVariable("urls", address);
+        IAspNetCoreInit api = new WebAPIInit();
+        new Thread(api.Init) { IsBackground = true }.Start();
+        return WaitFor(address);
+    }
+
+    public static string FreeAddress()
+    {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         var address = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
         listener.Stop();
-        Environment.SetEnvironmentVariable("urls", address);
-        IAspNetCoreInit api = new WebAPIInit();
-        new Thread(api.Init) { IsBackground = true }.Start();
+        return address;
+    }
 
+    public static HttpClient WaitFor(string address)
+    {
         var client = new HttpClient { BaseAddress = new Uri(address) };
-        for (var i = 0; i < 100; i++)
+        for (var i = 0; i < 300; i++)
         {
             try
             {
