@@ -156,7 +156,9 @@ public class CaptureApiTests
     {
         var services = new ServiceCollection();
         services.AddCamera();
-        var camera = services.BuildServiceProvider().GetRequiredService<ICamera>();
+        var provider = services.BuildServiceProvider();
+        var camera = provider.GetRequiredService<ICamera>();
+        Assert.Same(camera, provider.GetRequiredService<ICamera>());
 
         Assert.True(camera.UnInit());
         Assert.False(camera.CaptureResultImages());
