@@ -75,16 +75,16 @@ static void draw_colour(uint8_t *b, int size, int w, int h)
                 b[HEAD + (y * w + x) * 3 + c] = pixel(x, y, c * 85);
 }
 
-static void draw(void)
+static void draw_sole(void)
 {
-    frame++;
     bmp_header(sole, SOLE_SIZE, SOLE_W, SOLE_H, 8, HEAD + PALETTE);
     for (int y = 0; y < SOLE_H; y++)
         for (int x = 0; x < SOLE_W; x++)
             sole[HEAD + PALETTE + y * SOLE_W + x] = pixel(x, y, 0);
-    draw_colour(cap, CAP_SIZE, CAP_W, CAP_H);
-    draw_colour(side, SIDE_SIZE, SIDE_W, SIDE_H);
 }
+
+static void draw_cap(void) { draw_colour(cap, CAP_SIZE, CAP_W, CAP_H); }
+static void draw_side(void) { draw_colour(side, SIDE_SIZE, SIDE_W, SIDE_H); }
 
 static void base64(const uint8_t *in, int n, char *out)
 {
@@ -103,18 +103,21 @@ static void base64(const uint8_t *in, int n, char *out)
     *out = 0;
 }
 
-static int frame_out(const uint8_t *buf, int size, int64_t *address, int32_t *length)
+/* Draws the next frame of the one view asked for. */
+static int frame_out(void (*draw)(void), const uint8_t *buf, int size, int64_t *address, int32_t *length)
 {
     pthread_mutex_lock(&lock);
-    if (ready)
+    if (ready) {
+        frame++;
         draw();
+    }
     *address = ready ? (int64_t)(intptr_t)buf : 0;
     *length = ready ? size : 0;
     pthread_mutex_unlock(&lock);
     return ready;
 }
 
-int EverFootInit(void) { pthread_mutex_lock(&lock); ready = 1; draw(); pthread_mutex_unlock(&lock); return 1; }
+int EverFootInit(void) { pthread_mutex_lock(&lock); ready = 1; draw_sole(); draw_cap(); draw_side(); pthread_mutex_unlock(&lock); return 1; }
 int EverFootUninit(void) { ready = 0; return 1; }
 int EverFootInverse(void) { inverse = !inverse; return ready; }
 
@@ -178,9 +181,9 @@ float EverFootGetFootFrontWidth(void) { return front_width; }
 float EverFootGetFootArchWidth(void) { return arch_width; }
 float EverFootGetFootBackWidth(void) { return back_width; }
 
-int EverFootGetFrameFoot(int64_t *address, int32_t *size) { return frame_out(sole, SOLE_SIZE, address, size); }
-int EverFootGetFrameCap(int64_t *address, int32_t *size) { return frame_out(cap, CAP_SIZE, address, size); }
-int EverFootGetFrameCamera(int64_t *address, int32_t *size) { return frame_out(side, SIDE_SIZE, address, size); }
+int EverFootGetFrameFoot(int64_t *address, int32_t *size) { return frame_out(draw_sole, sole, SOLE_SIZE, address, size); }
+int EverFootGetFrameCap(int64_t *address, int32_t *size) { return frame_out(draw_cap, cap, CAP_SIZE, address, size); }
+int EverFootGetFrameCamera(int64_t *address, int32_t *size) { return frame_out(draw_side, side, SIDE_SIZE, address, size); }
 
 /* -1000 only reads the range and the current value; a value in range waits for ConfigCapture. */
 static int set(Setting *s, int *min, int *max, int *value)
