@@ -78,6 +78,7 @@ public class CaptureApiTests
         Assert.True(Patch("api/Capture/Exposure", 250));
         Assert.True(Patch("api/Capture/Brightness", -10));
         Assert.False(Patch("api/Capture/Contrast", 101));
+        Assert.Equal(HttpStatusCode.BadRequest, Http.PatchAsJsonAsync("api/Capture/Exposure", "abc").Result.StatusCode);
         var read = Json("api/Capture/Parameter");
         Assert.True(read.GetProperty("isSuccess").GetBoolean());
         Assert.Equal(250, read.GetProperty("currentExposure").GetInt32());

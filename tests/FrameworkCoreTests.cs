@@ -43,7 +43,7 @@ public class FrameworkCoreTests
     }
 
     [Fact]
-    public async Task ResultFilter_TurnsObjectResultIntoJson()
+    public async Task ResultFilter_TurnsObjectResultIntoJsonAndKeepsItsStatus()
     {
         var context = new ResultExecutingContext(NewActionContext(), new List<IFilterMetadata>(), new ObjectResult(42) { StatusCode = 201 }, new object());
         await new ResultFilter().OnResultExecutionAsync(context, () =>
@@ -51,7 +51,7 @@ public class FrameworkCoreTests
 
         var json = Assert.IsType<JsonResult>(context.Result);
         Assert.Equal(42, json.Value);
-        Assert.Null(json.StatusCode);
+        Assert.Equal(201, json.StatusCode);
     }
 
     [Fact]

@@ -182,7 +182,7 @@ namespace IxviRix.Service.Services
                 var version = GetAssemblyVersion();
                 return new DeviceParameterDto()
                 {
-                    IsSuccess = res || res2 || res3,
+                    IsSuccess = res && res2 && res3,
                     MaxExposure = maxExposure,
                     MinExposure = minExposure,
                     CurrentExposure = curExposure,

@@ -18,9 +18,9 @@ namespace Framework.Core.Web
             // pass through untouched.
             if (context.Result is ObjectResult objectResult)
             {
-                // The status code and content negotiation of the ObjectResult are dropped, so the
-                // response is always JSON with the default status unless set later.
-                context.Result = new JsonResult(objectResult.Value);
+                // Content negotiation is dropped, so the response is always JSON; the status code
+                // of the ObjectResult is kept.
+                context.Result = new JsonResult(objectResult.Value) { StatusCode = objectResult.StatusCode };
             }
         }
 
