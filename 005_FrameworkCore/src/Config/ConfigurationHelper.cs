@@ -25,13 +25,13 @@ namespace Framework.Core.Config
 
             // The file name is lower-cased while the environment name is not, so "Production"
             // looks for "logging.Production.json".
-            var builder = new ConfigurationBuilder().SetBasePath(baseDirectory).AddJsonFile($"{configFileName.ToLower()}.json", optional: true, reloadOnChange: reloadOnChange); ;
+            var builder = new ConfigurationBuilder().SetBasePath(baseDirectory).AddJsonFile($"{configFileName.ToLower()}.json", optional: true, reloadOnChange: reloadOnChange);
 
             if (!string.IsNullOrEmpty(environmentName))
             {
                 // Added after the base file, so its keys override the base ones; both files are
                 // optional, so missing files yield an empty configuration.
-                builder.AddJsonFile($"{configFileName.ToLower()}.{environmentName}.json", optional: true, reloadOnChange: reloadOnChange); ;
+                builder.AddJsonFile($"{configFileName.ToLower()}.{environmentName}.json", optional: true, reloadOnChange: reloadOnChange);
             }
 
             return builder.Build();
