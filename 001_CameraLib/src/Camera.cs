@@ -168,9 +168,7 @@ public class Camera : ICamera
         var dataSpan = new Span<byte>((void*)ptr, size);
         // Copies the native frame unchanged into managed memory. There is no header parsing or
         // scaling here.
-        var toArray = dataSpan.ToArray();
-
-        return toArray;
+        return dataSpan.ToArray();
     }
 
     public bool GetExposure(out int min, out int max, out int value)

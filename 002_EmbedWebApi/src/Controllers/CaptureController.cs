@@ -104,8 +104,7 @@ namespace Embed.WebApi.Controllers
         [HttpPost("ResetParameter")]
         public async Task<DeviceParameterDto> ResetParameter()
         {
-            var result = await _captureService.ResetParameterAsync();
-            return result;
+            return await _captureService.ResetParameterAsync();
         }
     }
 }
