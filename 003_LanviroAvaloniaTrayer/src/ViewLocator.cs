@@ -6,8 +6,7 @@ using Lanviro.Avalonia.Trayer.ViewModels;
 namespace Lanviro.Avalonia.Trayer
 {
     /// <summary>
-    /// Only the Match half of the data template is defined here; any view model deriving from
-    /// ViewModelBase is claimed.
+    /// Any view model deriving from ViewModelBase is claimed.
     /// </summary>
     public class ViewLocator : IDataTemplate, ITemplate<object, Control>
     {
